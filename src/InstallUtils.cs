@@ -14,7 +14,7 @@ namespace InstallUtils
     internal class InstallUtils
     {
         public ArrayList logString = new ArrayList(1);
-        public bool DSIClient = true;
+        public bool DSIClient = false;
 		public string showIntegrationGuide = "";
         public string showTargetInstallFolder = "";
 		public string targetDir;

@@ -18,6 +18,7 @@ namespace InstallUtils
 		public InstallerMain ()
 		{
             Committed += new InstallEventHandler(InstallUtils_Committed);	
+            AfterInstall += new InstallEventHandler(InstallUtils_AfterInstall);
             InitializeComponent ();
         }
 

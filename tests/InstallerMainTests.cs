@@ -1,4 +1,5 @@
 using System;
+using System.ComponentModel;
 using System.Configuration.Install;
 using System.IO;
 using Microsoft.Win32;
@@ -49,6 +50,63 @@ namespace InstallUtils.Tests
             Assert.Equal("Installable OS Version: True", log[2]);
             Assert.Equal("DSIClient Installed: True", log[3]);
             Assert.Equal("DSIClient Key: DSIClientX 3.1", log[4]);
+        }
+
+        [Fact]
+        public void InstallWithoutDSIClientEntryIsHalted()
+        {
+            CustomActionHost.Program.SetWindowsVersion(PlatformID.Win32NT, new Version(6, 1));
+            setUninstallEntries(null, "dsiclient 1.0", "Other Product 2.0");
+
+            Assert.Throws<InstallException>(() => install(""));
+
+            string[] log = File.ReadAllLines(targetDir + "log.txt");
+            Assert.Equal("DSIClient Installed: False", log[log.Length - 2]);
+            Assert.StartsWith("Warning:  The required DSI ClientX installation was not detected.", log[log.Length - 1]);
+        }
+
+        [Theory]
+        [InlineData(PlatformID.Win32NT, 5, 0, "Windows 2000", true)]
+        [InlineData(PlatformID.Win32NT, 5, 1, "Windows XP", true)]
+        [InlineData(PlatformID.Win32NT, 6, 0, "Windows Vista", true)]
+        [InlineData(PlatformID.Win32NT, 6, 2, "", true)]
+        [InlineData(PlatformID.Win32NT, 4, 0, "Windows NT 4.0", false)]
+        [InlineData(PlatformID.Win32NT, 10, 0, "", false)]
+        [InlineData(PlatformID.Win32Windows, 4, 10, "Windows 98", false)]
+        public void OperatingSystemCheckInstallsOnlyWindowsNT5And6(PlatformID platform, int major, int minor, string name, bool installs)
+        {
+            CustomActionHost.Program.SetWindowsVersion(platform, new Version(major, minor));
+            setUninstallEntries("DSIClientX 3.1");
+
+            Exception error = Record.Exception(() => install(""));
+
+            string[] log = File.ReadAllLines(targetDir + "log.txt");
+            Assert.Equal("Operating System Version: " + name, log[1]);
+            if (installs)
+            {
+                Assert.Null(error);
+                Assert.Equal("Installable OS Version: True", log[2]);
+            }
+            else
+            {
+                Assert.IsType<InstallException>(error);
+                Assert.Equal(4, log.Length);
+                Assert.Equal("Installable OS Version: False", log[2]);
+                Assert.StartsWith("Installation Exception:  This package is only able to be installed on Windows 7", log[3]);
+            }
+        }
+
+        [Fact]
+        public void OnlyCheckbox1OfExactly1OpensTargetDir()
+        {
+            CustomActionHost.Program.SetWindowsVersion(PlatformID.Win32NT, new Version(6, 1));
+            setUninstallEntries("DSIClientX 3.1");
+
+            // Mono cannot open a folder, so reaching Process.Start shows as a Win32Exception.
+            Assert.Throws<Win32Exception>(() => install("1"));
+            Assert.Equal("DSIClient Key: DSIClientX 3.1", File.ReadAllLines(targetDir + "log.txt")[4]);
+
+            install("true");
         }
 
         /// <summary>
