@@ -3,7 +3,6 @@ using System.ComponentModel;
 using System.Configuration.Install;
 using System.IO;
 using Microsoft.Win32;
-using InstallUtils;
 using Xunit;
 
 namespace InstallUtils.Tests

@@ -17,12 +17,6 @@ namespace CustomActionHost
     {
         public static int Main(string[] args)
         {
-            if (args.Length == 0)
-            {
-                Console.Error.WriteLine("Usage: CustomActionHost.exe [/name=value ...] Assembly.dll");
-                return 2;
-            }
-
             // WINDOWS_VERSION=6.1 is Windows 7; unset, the real OS is seen.
             string windowsVersion = Environment.GetEnvironmentVariable("WINDOWS_VERSION");
             if (!String.IsNullOrEmpty(windowsVersion))
@@ -61,7 +55,7 @@ namespace CustomActionHost
             foreach (Type type in assembly.GetExportedTypes())
             {
                 RunInstallerAttribute runInstaller = (RunInstallerAttribute)Attribute.GetCustomAttribute(type, typeof(RunInstallerAttribute));
-                if (typeof(Installer).IsAssignableFrom(type) && !type.IsAbstract && runInstaller != null && runInstaller.RunInstaller)
+                if (typeof(Installer).IsAssignableFrom(type) && runInstaller != null && runInstaller.RunInstaller)
                 {
                     Installer installer = (Installer)Activator.CreateInstance(type);
                     installer.Context = context;
