@@ -41,6 +41,7 @@ namespace InstallUtils
             // Starting a folder path opens it in the shell's file browser.
             System.Diagnostics.Process.Start(targetDir);
             logString.Add("Target Dir: " + targetDir);
+            writeLogFile();
         }
 
         public void writeLogFile()
@@ -81,9 +82,9 @@ namespace InstallUtils
             var ProductName = "Operating System Version: ";
             var versionInfo = System.Environment.OSVersion;
 
-            // Only Win32NT majors 5 and 6 set validOS to true; other platforms and majors leave or
-            // set it false, and a version with no matching case keeps only the bare prefix as its
-            // name.
+            // Only Win32NT 5.x other than Windows 2000 (5.0), and 6.x, set validOS to true; other
+            // platforms and versions leave or set it false, and a version with no matching case
+            // keeps only the bare prefix as its name.
             switch (versionInfo.Platform)
             {
                 case PlatformID.Win32Windows:
@@ -95,8 +96,8 @@ namespace InstallUtils
                                 ProductName = "Operating System Version: Windows 95";
                                 break;
                             case 10:
-                                var versionRevision = versionInfo.Version.Revision;
-                                if (versionRevision.ToString() == "2222A")
+                                var versionBuild = versionInfo.Version.Build;
+                                if (versionBuild == 2222)
                                 {
                                     ProductName = "Operating System Version: Windows 98 Second Edition";
                                 }
@@ -134,7 +135,7 @@ namespace InstallUtils
                                 {
                                     ProductName = "Operating System Version: Windows XP";
                                 }
-								validOS = true;
+								validOS = versionInfo.Version.Minor != 0;
                                 break;
                             // Every 6.x counts as installable; minors other than 0 and 1 keep only
                             // the bare prefix as their name.

@@ -65,14 +65,14 @@ namespace InstallUtils.Tests
         }
 
         [Theory]
-        [InlineData(PlatformID.Win32NT, 5, 0, "Windows 2000", true)]
+        [InlineData(PlatformID.Win32NT, 5, 0, "Windows 2000", false)]
         [InlineData(PlatformID.Win32NT, 5, 1, "Windows XP", true)]
         [InlineData(PlatformID.Win32NT, 6, 0, "Windows Vista", true)]
         [InlineData(PlatformID.Win32NT, 6, 2, "", true)]
         [InlineData(PlatformID.Win32NT, 4, 0, "Windows NT 4.0", false)]
         [InlineData(PlatformID.Win32NT, 10, 0, "", false)]
         [InlineData(PlatformID.Win32Windows, 4, 10, "Windows 98", false)]
-        public void OperatingSystemCheckInstallsOnlyWindowsNT5And6(PlatformID platform, int major, int minor, string name, bool installs)
+        public void OperatingSystemCheckInstallsOnlyWindowsXPTo6x(PlatformID platform, int major, int minor, string name, bool installs)
         {
             CustomActionHost.Program.SetWindowsVersion(platform, new Version(major, minor));
             setUninstallEntries("DSIClientX 3.1");
