@@ -89,15 +89,13 @@ namespace InstallUtils
             {
                 case PlatformID.Win32Windows:
                     {
-                        var versionMinor = versionInfo.Version.Minor;
-                        switch (versionMinor)
+                        switch (versionInfo.Version.Minor)
                         {
                             case 0:
                                 ProductName = "Operating System Version: Windows 95";
                                 break;
                             case 10:
-                                var versionBuild = versionInfo.Version.Build;
-                                if (versionBuild == 2222)
+                                if (versionInfo.Version.Build == 2222)
                                 {
                                     ProductName = "Operating System Version: Windows 98 Second Edition";
                                 }
