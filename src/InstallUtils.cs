@@ -159,11 +159,11 @@ namespace InstallUtils
         private void checkDSIClient()
         {
             string productName = null;
-            string keyName = null;
-            String regDisplayName = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
+            string displayName = null;
+            String uninstallKeyPath = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall";
             // Under WOW64 registry redirection, which Uninstall view is scanned depends on the
             // bitness of the running process.
-            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(regDisplayName))
+            using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(uninstallKeyPath))
             {
                 foreach (string skName in rk.GetSubKeyNames())
                 {
@@ -174,15 +174,15 @@ namespace InstallUtils
                            
                             // A subkey without DisplayName returns null here; the ToString call
                             // then throws and the empty catch skips that entry.
-                            keyName = sk.GetValue("DisplayName").ToString();
+                            displayName = sk.GetValue("DisplayName").ToString();
 
                            
                             // Case-sensitive substring match; when several entries match, the last
                             // one scanned is the one logged.
-                            if (keyName.IndexOf("DSIClient") != -1)
+                            if (displayName.IndexOf("DSIClient") != -1)
                             {
                                 DSIClient = true;
-                                productName = keyName;
+                                productName = displayName;
                             }
                             
                             
